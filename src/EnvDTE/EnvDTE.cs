@@ -58,6 +58,22 @@ namespace EnvDTE
 
     /// <summary>
     /// This is part of EnvDTE automation model.
+    /// </summary>
+    [Guid("04A72314-32E9-48E2-9B87-A63603454F3E"),TypeIdentifier, ComImport]
+    public interface DTE : _DTE
+    {
+    }
+
+    /// <summary>
+    /// This is part of EnvDTE automation model.
+    /// </summary>
+    [Guid("26F6CC4B-7A48-4E4D-8AF5-9E960232E05F"),TypeIdentifier, ComImport]
+    public interface Solution : _Solution
+    {
+    }
+
+    /// <summary>
+    /// This is part of EnvDTE automation model.
     /// Please see: http://msdn.microsoft.com/en-us/library/envdte.solution_members.aspx
     /// </summary> 
     [TypeIdentifier,Guid("26F6CC4B-7A48-4E4D-8AF5-9E960232E05F"),DefaultMember("Item"), ComImport]
@@ -124,5 +140,16 @@ namespace EnvDTE
         [DispId(202)]
         [return: MarshalAs(UnmanagedType.Interface)]
         ProjectItem AddFromFile([In, MarshalAs(UnmanagedType.BStr)] string FileName);
+    }
+
+    /// <summary>
+    /// This is part of EnvDTE automation model.
+    /// </summary>
+    public abstract class Constants
+    {
+        /// <summary>
+        /// This is part of EnvDTE automation model.
+        /// </summary>
+        public const string vsViewKindAny = "{FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF}";
     }
 }

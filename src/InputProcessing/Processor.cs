@@ -1179,7 +1179,7 @@ namespace MelnoTec.SpellSharp.InputProcessing
                         // the state in effect before the current character.
                         currentScannerState = state.CurrentScannerState;
 
-                        if ((scannerAction & ScanningActions.YieldCurrentToken) != ScanningActions.None)
+                        if ((scannerAction & ScanningActions.YieldCurrentToken) != 0)
                         {
                             var token = this.CreateToken(offset, tokenTextBuilder, state, false);
 
@@ -1262,7 +1262,7 @@ namespace MelnoTec.SpellSharp.InputProcessing
 
             private static void AppendCurrentChar(ref DocumentReader.Node startNode, DocumentReader.Node currentNode, StringBuilder tokenTextBuilder, ScanningState state, ScanningActions scannerAction)
             {
-                if ((scannerAction & ScanningActions.SuppressCurrentChar) == ScanningActions.None)
+                if ((scannerAction & ScanningActions.SuppressCurrentChar) == 0)
                 {
                     tokenTextBuilder.Append(state.CurrentInputChar);
 

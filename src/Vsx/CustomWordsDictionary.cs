@@ -101,6 +101,29 @@ namespace MelnoTec.SpellSharp.Vsx
             }
         }
 
+        /// <summary>
+        /// Points the custom word set at the item's file and watches that file. A call for the file
+        /// already watched keeps its watcher.
+        /// </summary>
+        private static void WatchCustomWordsFile(ProjectItem customWordsFile)
+        {
+            string fileName = customWordsFile[1];
+            if (customWordSetFileWatcher != null && customWordSetFileName == fileName)
+            {
+                return;
+            }
+
+            if (customWordSetFileWatcher != null)
+            {
+                customWordSetFileWatcher.Dispose();
+            }
+
+            customWordSetFileName = fileName;
+            customWordSetFileWatcher = new FileSystemWatcher(Path.GetDirectoryName(fileName), Path.GetFileName(fileName));
+            customWordSetFileWatcher.Changed += CustomWordSetChanged;
+            customWordSetFileWatcher.EnableRaisingEvents = true;
+        }
+
         private static HashSet<string> ReadCustomWordsFile()
         {
             // Each line becomes one word as written, with no trimming; a blank line adds an empty
@@ -121,6 +144,29 @@ namespace MelnoTec.SpellSharp.Vsx
         #endregion
 
         #region Public methods
+        /// <summary>
+        /// Loads and watches the solution's custom words file, when the solution has one.
+        /// </summary>
+        /// <param name="serviceProvider">Used to gain access to the instance of dte2.</param>
+        public static void Initialize(IServiceProvider serviceProvider)
+        {
+            lock (customWordSetSynchronizer)
+            {
+                DTE2 dte = (DTE2)serviceProvider.GetService(typeof(DTE));
+                if (dte == null)
+                {
+                    throw new InvalidOperationException("Unable to retrieve dte.");
+                }
+
+                ProjectItem customWordsFile = dte.Solution.FindProjectItem(customWordsFileName);
+                if (customWordsFile != null)
+                {
+                    WatchCustomWordsFile(customWordsFile);
+                    volatileCustomWordSet = ReadCustomWordsFile();
+                }
+            }
+        }
+
         /// <summary>
         /// Determines if the supplied word is in the custom word set.
         /// </summary>
@@ -181,6 +227,8 @@ namespace MelnoTec.SpellSharp.Vsx
                 {
                     customWordsFile.Save();
                 }
+
+                WatchCustomWordsFile(customWordsFile);
 
                 // add the word (no duplicates)
                 HashSet<string> currentWords = ReadCustomWordsFile();

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelnoTec.CharExtentions;
-using MelnoTec.LexicalExtentions;
-using MelnoTec.TokenExtentions;
 
 namespace MelnoTec.SpellSharp.InputProcessing.Processors
 {

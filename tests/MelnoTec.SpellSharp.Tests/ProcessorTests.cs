@@ -1,0 +1,41 @@
+using System.IO;
+using System.Linq;
+using MelnoTec.SpellSharp.InputProcessing;
+using Xunit;
+
+namespace MelnoTec.SpellSharp.Tests
+{
+    public class ProcessorTests
+    {
+        /// <summary>
+        /// Runs the processor as the tagger does and checks that every word's Start and Length
+        /// point at the word in the input; returns the words joined by spaces.
+        /// </summary>
+        internal static string Words(ProcessorType processorType, string text)
+        {
+            var tokens = ProcessorFactory.Create(processorType)
+                .EnumerateWordTokensToSpellCheck(new DocumentReader(new StringReader(text)))
+                .ToList();
+
+            foreach (var token in tokens)
+            {
+                Assert.Equal(token.Text, text.Substring(token.Start, token.Length));
+            }
+
+            return string.Join(" ", tokens.Select(token => token.Text));
+        }
+
+        [Theory]
+        [InlineData(ProcessorType.CSharp,
+            "namespace Shiping\n{\n    // A coment\n    class OrdrBook\n    {\n        string titel = \"helo wrld\";\n    }\n}\n",
+            "Shiping A coment Ordr Book titel helo wrld")]
+        [InlineData(ProcessorType.Text, "Helo wrld,\r\nsecnd lne.", "Helo wrld secnd lne")]
+        [InlineData(ProcessorType.XmlFragment, "<p>Frst</p>\n<b class=\"x\">secnd</b> thrd", "Frst secnd thrd")]
+        [InlineData(ProcessorType.DotNetNaming, "XMLReader\nmySystem", "XML Reader my System")]
+        [InlineData(ProcessorType.Unknown, "Helo wrld\nsecnd lne", "")]
+        public void SplitsInputIntoWords(ProcessorType processorType, string text, string expectedWords)
+        {
+            Assert.Equal(expectedWords, Words(processorType, text));
+        }
+    }
+}
