@@ -367,13 +367,14 @@ namespace MelnoTec.SpellSharp.InputProcessing
             public IEnumerable<DocumentToken> EnumerateTokenUsingProcessor(ProcessorType processorType)
             {
                 // Throws InvalidOperationException when there is no current node. The token text
-                // is rescanned from its own position, and token.Start becomes the offset, so the
-                // sub-tokens' Start values are absolute within the outer buffer.
+                // is rescanned from the position just before its first character, where a
+                // DocumentReader starts, and token.Start becomes the offset, so the sub-tokens'
+                // positions and Start values are absolute within the outer buffer.
                 Token token = this.Token;
                 IProcessor processor = ProcessorFactory.Create(processorType);
 
                 return processor.EnumerateWordTokensToSpellCheck(
-                    new DocumentReader(new StringReader(token.Text), token.Position),
+                    new DocumentReader(new StringReader(token.Text), token.Position.Increment(0, -1)),
                     token.Start);
             }
         }

@@ -37,5 +37,25 @@ namespace MelnoTec.SpellSharp.Tests
         {
             Assert.Equal(expectedWords, Words(processorType, text));
         }
+
+        [Fact]
+        public void DropsTheCharactersThatSplitDotNetNames()
+        {
+            Assert.Equal("count my value item name a b", Words(ProcessorType.DotNetNaming, "_count my_value item2name a12b"));
+            Assert.Equal("Cls count", Words(ProcessorType.CSharp, "class Cls { private int _count; }"));
+        }
+
+        [Theory]
+        [InlineData(ProcessorType.Text, "Helo wrld", 6)]
+        [InlineData(ProcessorType.XmlFragment, "<a>Helo</a>", 4)]
+        [InlineData(ProcessorType.CSharp, "/* multi", 4)]
+        public void GivesTheColumnOfAWordFoundByASubProcessor(ProcessorType processorType, string text, int column)
+        {
+            var last = ProcessorFactory.Create(processorType)
+                .EnumerateWordTokensToSpellCheck(new DocumentReader(new StringReader("\n" + text)))
+                .Last();
+
+            Assert.Equal(new DocumentPosition(2, column), last.Position);
+        }
     }
 }

@@ -89,20 +89,19 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
                 else if (char.IsDigit(state.CurrentInputChar))
                 {
-                    // Each digit is yielded as its own token, so "a12b" breaks at every digit.
+                    // Each digit ends the token and is dropped, so "a12b" breaks at every digit.
                     state.CurrentScannerState = LexicalElements.Digit;
-                    // Keep digit numbers separate each digit
-                    return ScanningActions.YieldCurrentToken;
+                    return ScanningActions.YieldCurrentTokenAndSuppressCurrentChar;
                 }
                 else if (state.CurrentInputChar == underScoreChar)
                 {
                     state.CurrentScannerState = LexicalElements.Underscore;
-                    return ScanningActions.YieldCurrentToken;
+                    return ScanningActions.YieldCurrentTokenAndSuppressCurrentChar;
                 }
 
-                // Any other char, such as '.', ends the token and is classed Unknown.
+                // Any other char, such as '.', ends the token and is dropped.
                 state.CurrentScannerState = LexicalElements.Unknown;
-                return ScanningActions.YieldCurrentToken;
+                return ScanningActions.YieldCurrentTokenAndSuppressCurrentChar;
             }
 
 
@@ -118,8 +117,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
             protected override bool IsTokenIgnored(Token token)
             {
-                // Only Word tokens reach the parser; underscores, digits and other chars are
-                // dropped.
+                // Only Word tokens reach the parser; underscores, digits and other chars never
+                // become part of a token.
                 return token.LexicalElement != LexicalElements.Word;
             }
         }
