@@ -582,18 +582,19 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
 
                 /// <summary>
-                /// Case label with a single literal value. A string label's text goes to the
-                /// XmlFragment processor for spell checking. A token that is not in the value group
-                /// throws.
+                /// Case label with a single literal value, or "default" with none. A string label's
+                /// text goes to the XmlFragment processor for spell checking. A case token that is
+                /// not in the value group throws.
                 /// </summary>
                 private static void Parse_SwitchLabel(CSharpParsingState current)
                 {
+                    var isDefault = current.LexicalElement == LexicalElements.Default;
                     current.MoveToNextExplicit();
                     if (current.LexicalElement == LexicalElements.StringValue)
                         current.SelectTokenUsingProcessorAndMoveToNext(ProcessorType.XmlFragment);
                     else if (current.IsLexicalElementMemberOf(LexicalElements.Group_Values))
                         current.MoveToNextExplicit();
-                    else
+                    else if (isDefault != true)
                         throw new ParseException();
 
                     current.IsLexicalElementExpected(LexicalElements.Symbol_Colon);
@@ -1060,7 +1061,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                 /// <summary>
                 /// Member of a class or struct. Attributes and any run of modifiers come first.
-                /// Then either a constructor (a token whose text equals the type name), an indexer,
+                /// Then either a constructor (the type name followed by '('), an indexer,
                 /// or a type followed by the member name, which is spell-checked. The token after
                 /// the name picks field, property, method or initialised field.
                 /// </summary>
@@ -1079,9 +1080,9 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             hasEveltModifier |= current.LexicalElement == LexicalElements.Event;
                             current.MoveToNextExplicit();
                         }
-                        // Constructor detection by exact text. The name is passed over without
-                        // being spell-checked.
-                        if (current.Token.Text == typeName)
+                        // Constructor detection by the type name followed by '('. The name is
+                        // passed over without being spell-checked.
+                        if (current.Token.Text == typeName && current.PeekLexicalElement(1) == LexicalElements.Symbol_ParenthesisOpen)
                             current.MoveToNextExplicit();
                         else
                         {
@@ -1120,14 +1121,14 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                             case LexicalElements.Symbol_ParenthesisOpen:
                                 ParseComplextTypeMember_Method(current);
-                                goto case LexicalElements.Symbol_SemiColon;
+                                current.CommitScope();
+                                return;
 
                             // Field initialiser. The expression must end with ';'.
                             case LexicalElements.Symbol_EqualsTo:
                                 current.MoveToNextExplicit();
                                 Expressions.Parse(current);
                                 current.IsLexicalElementExpected(LexicalElements.Symbol_SemiColon);
-                                current.MoveToNextExplicit();
                                 goto case LexicalElements.Symbol_SemiColon;
 
                             default:
@@ -1183,7 +1184,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                 /// <summary>
                 /// Field-like event ";" returns at once. Otherwise an optional '{' is entered, and
-                /// add/remove accessors are read until '}', which is consumed here.
+                /// add/remove accessors are read until '}', which is left for the caller.
                 /// </summary>
                 private static void ParseComplextTypeMember_Event(CSharpParsingState current)
                 {
@@ -1203,7 +1204,6 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                         switch (current.LexicalElement)
                         {
                             case LexicalElements.Symbol_CurlyBracketClose:
-                                current.MoveToNextExplicit();
                                 return;
 
                             case LexicalElements.Add:
@@ -1262,8 +1262,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
 
                 /// <summary>
-                /// Leaves a ';' for the caller to consume. A body is consumed by Parse_Scoped,
-                /// including its '}'.
+                /// Consumes a ';'. A body is consumed by Parse_Scoped, including its '}'.
                 /// </summary>
                 private static void ParseComplextTypeMember_Method(CSharpParsingState current)
                 {
@@ -1271,6 +1270,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     switch (current.LexicalElement)
                     {
                         case LexicalElements.Symbol_SemiColon:
+                            current.MoveToNext();
                             return;
 
                         case LexicalElements.Symbol_CurlyBracketOpen:
@@ -1385,6 +1385,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             case LexicalElements.ArgList:
                                 current.MoveToNextExplicit();
                                 current.IsLexicalElementExpected(LexicalElements.Symbol_ParenthesisClose);
+                                current.CommitScope();
                                 return;
 
                             case LexicalElements.Out:
@@ -1418,7 +1419,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             }
 
                             if (hasDefaultValue != true)
-                                break;
+                                throw new ParseException();
 
                             current.MoveToNextExplicit();
                         }
@@ -1612,9 +1613,9 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     try
                     {
                         var closingNode = current.PeekSkipOver(LexicalElements.Symbol_ParenthesisClose);
-                        if (closingNode != null)
+                        if (closingNode != null && closingNode.Next != null)
                         {
-                            switch (closingNode.Token.LexicalElement)
+                            switch (closingNode.Next.Token.LexicalElement)
                             {
                                 //lambda
                                 case LexicalElements.Symbol_CurlyBracketOpen:
@@ -1632,11 +1633,10 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                                     // is parsed as a single statement, which may itself be a
                                     // block.
                                     Parse_LambdaParameters(current);
-                                    current.IsLexicalElementExpected(LexicalElements.Symbol_ParenthesisClose);
-                                    current.CommitScopeAndMoveToNext();
                                     current.IsLexicalElementExpected(LexicalElements.Symbol_EqualsTo_AngledBracketClose);
                                     current.MoveToNextExplicit();
                                     Statements.Parse(current);
+                                    current.CommitScope();
                                     return;
                             }
                         }
@@ -1806,8 +1806,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                 /// <summary>
                 /// Lambda parameter name, spell-checked, with optional ref or out. A type is not
-                /// accepted here. Any token other than ',' or ')' after the name falls out of the
-                /// switch without committing the scope.
+                /// accepted here. Any token other than ',' or ')' after the name fails the
+                /// parameter.
                 /// </summary>
                 private static void Parse_LambdaParameter(CSharpParsingState current)
                 {
@@ -1833,6 +1833,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                                 current.CommitScopeAndMoveToNext();
                                 return;
                         }
+                        throw new ParseException();
                     }
                     catch
                     {
@@ -2704,7 +2705,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                 for (var node = Node; node != null; node = node.Next)
                 {
-                    if (HasSkippedTo(skipElements, LexicalElement, ref parenthesisBracketCounter, ref squaredBracketCounter, ref curlyBracketCounter))
+                    if (HasSkippedTo(skipElements, node.Token.LexicalElement, ref parenthesisBracketCounter, ref squaredBracketCounter, ref curlyBracketCounter))
                         return node;
                 }
                 return null;
