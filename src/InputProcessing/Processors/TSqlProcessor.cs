@@ -404,31 +404,166 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
         public class TSqlScanner : Scanner<bool>
         {
+            public const char singleQuoteChar = '\'';
+            public const char doubleQuoteChar = '"';
+            public const char squaredBracketOpenChar = '[';
+            public const char squaredBracketCloseChar = ']';
+            public const char nationalStringChar = 'N';
+
             /// <summary>
-            /// Every char is appended, so the whole input stays one token.
+            /// The scanner state is true inside a comment, a string or a [bracketed] or "quoted"
+            /// name, which keep their delimiters; the token's first char tells which char closes it.
+            /// Outside, whitespace runs and runs of letters, digits, '_', '@', '#' and '$' are
+            /// tokens, and every other char is a token of its own. The N of N'...' is dropped.
             /// </summary>
             protected override ScanningActions DetermineScanningAction(ScanningState state)
             {
-                return ScanningActions.AppendCurrentChar;
+                var isDelimited = state.CurrentScannerState;
+                var currentChar = state.CurrentInputChar;
+                var nextChar = state.NextInputChar;
+
+                try
+                {
+                    if (isDelimited)
+                    {
+                        switch (state.FirstCharAdded)
+                        {
+                            case '-':
+                                // "--" runs to the end of the line; the line break is not part of
+                                // the comment.
+                                if (currentChar == '\r' || currentChar == '\n')
+                                {
+                                    isDelimited = false;
+                                    return ScanningActions.YieldCurrentToken;
+                                }
+                                break;
+
+                            case '/':
+                                // "*/" closes, but not the '*' of the opening "/*".
+                                isDelimited = !(currentChar == '/' && state.LastCharAdded == '*' && state.LengthAddedChars > 2);
+                                break;
+
+                            default:
+                                // A doubled closing char, as in 'it''s', stands for one and keeps
+                                // the token open; both are kept so the text matches the source.
+                                var closingChar = state.FirstCharAdded == squaredBracketOpenChar ? squaredBracketCloseChar : state.FirstCharAdded;
+                                if (currentChar == closingChar && nextChar == closingChar)
+                                {
+                                    state.Append(currentChar);
+                                    state.InputIncrement = 2;
+                                }
+                                else if (currentChar == closingChar)
+                                {
+                                    isDelimited = false;
+                                }
+                                break;
+                        }
+
+                        // The closing char is appended; the next char then ends the token.
+                        return ScanningActions.AppendCurrentChar;
+                    }
+
+                    if (currentChar == nationalStringChar && nextChar == singleQuoteChar)
+                    {
+                        return ScanningActions.YieldCurrentTokenAndSuppressCurrentChar;
+                    }
+
+                    if (currentChar == singleQuoteChar || currentChar == doubleQuoteChar || currentChar == squaredBracketOpenChar
+                        || (currentChar == '-' && nextChar == '-') || (currentChar == '/' && nextChar == '*'))
+                    {
+                        isDelimited = true;
+                        return ScanningActions.YieldCurrentToken;
+                    }
+
+                    if (state.LengthAddedChars == 0
+                        || ScanningRules.IsContinuesCharsOfWhiteSpace(state)
+                        || (IsNameChar(state.FirstCharAdded) && IsNameChar(currentChar)))
+                    {
+                        return ScanningActions.AppendCurrentChar;
+                    }
+
+                    return ScanningActions.YieldCurrentToken;
+                }
+                finally
+                {
+                    state.CurrentScannerState = isDelimited;
+                }
+            }
+
+            private static bool IsNameChar(char character)
+            {
+                return char.IsLetterOrDigit(character) || character == '_' || character == '@' || character == '#' || character == '$';
             }
 
 
             /// <summary>
-            /// Every token is classed as Unknown, whatever its text.
+            /// Whitespace and comments are told by their text, and so is a keyword, in any case.
+            /// Names, strings, numbers and other symbols are Unknown.
             /// </summary>
             protected override LexicalElements DetermineLexicalElement(string text, bool isTag)
             {
+                if (string.IsNullOrWhiteSpace(text))
+                {
+                    return LexicalElements.WhiteSpace;
+                }
+
+                if (text.StartsWith("--", StringComparison.Ordinal) || text.StartsWith("/*", StringComparison.Ordinal))
+                {
+                    return LexicalElements.Comment;
+                }
+
+                LexicalElements lexicalElement;
+                if (LiteralToElementRecognizer.TryDetermine(text, out lexicalElement))
+                {
+                    return lexicalElement;
+                }
+
                 return LexicalElements.Unknown;
+            }
+
+            /// <summary>
+            /// Whitespace tokens are dropped before parsing.
+            /// </summary>
+            protected override bool IsTokenIgnored(Token token)
+            {
+                return token.LexicalElement == LexicalElements.WhiteSpace;
             }
         }
 
         public class TSqlParser : Parser
         {
             /// <summary>
-            /// No token is selected, so no word from T-SQL input is checked.
+            /// Comments and string literals are split as plain text and names as .NET names;
+            /// keywords, numbers and other symbols are never checked.
             /// </summary>
             protected override void Parse(ParsingState current)
             {
+                while (current.HasNode)
+                {
+                    switch (current.LexicalElement)
+                    {
+                        case LexicalElements.Comment:
+                            {
+                                current.SelectTokenUsingProcessor(ProcessorType.Text);
+                                break;
+                            }
+                        case LexicalElements.Unknown:
+                            {
+                                char first = current.Token.Text[0];
+                                if (first == TSqlScanner.singleQuoteChar)
+                                {
+                                    current.SelectTokenUsingProcessor(ProcessorType.Text);
+                                }
+                                else if (char.IsLetter(first) || "_@#[\"".IndexOf(first) >= 0)
+                                {
+                                    current.SelectTokenUsingProcessor(ProcessorType.DotNetNaming);
+                                }
+                                break;
+                            }
+                    }
+
+                    current.MoveToNext();
+                }
             }
         }
     }
