@@ -18,14 +18,9 @@ namespace VisualStudioHost
 
         public string TypeName { get; private set; }
 
-        public string DisplayName { get { return TypeName; } }
-
-        public IEnumerable<IContentType> BaseTypes { get { return new IContentType[0]; } }
-
-        public bool IsOfType(string type)
-        {
-            return string.Equals(type, TypeName, StringComparison.OrdinalIgnoreCase) || string.Equals(type, "text", StringComparison.OrdinalIgnoreCase);
-        }
+        public string DisplayName { get { throw new NotSupportedException(); } }
+        public IEnumerable<IContentType> BaseTypes { get { throw new NotSupportedException(); } }
+        public bool IsOfType(string type) { throw new NotSupportedException(); }
     }
 
     public class TextBuffer : ITextBuffer
@@ -72,17 +67,7 @@ namespace VisualStudioHost
             return Replace(new Span(position, 0), text);
         }
 
-        public void ChangeContentType(IContentType newContentType, object editTag)
-        {
-            var before = CurrentSnapshot;
-            ContentType = newContentType;
-
-            if (ContentTypeChanged != null)
-            {
-                ContentTypeChanged(this, new ContentTypeChangedEventArgs(before, CurrentSnapshot, before.ContentType, newContentType, editTag));
-            }
-        }
-
+        public void ChangeContentType(IContentType newContentType, object editTag) { throw new NotSupportedException(); }
         public ITextSnapshot Delete(Span deleteSpan) { throw new NotSupportedException(); }
         public bool EditInProgress { get { throw new NotSupportedException(); } }
         public event EventHandler<SnapshotSpanEventArgs> ReadOnlyRegionsChanged { add { } remove { } }
@@ -125,24 +110,18 @@ namespace VisualStudioHost
 
         public int Length { get { return Text.Length; } }
 
-        public char this[int position] { get { return Text[position]; } }
-
         public string GetText() { return Text; }
 
         public string GetText(Span span) { return Text.Substring(span.Start, span.Length); }
-
-        public string GetText(int startIndex, int length) { return Text.Substring(startIndex, length); }
 
         public ITrackingSpan CreateTrackingSpan(Span span, SpanTrackingMode trackingMode)
         {
             return new TrackingSpan(this, span, trackingMode);
         }
 
-        public ITrackingSpan CreateTrackingSpan(int start, int length, SpanTrackingMode trackingMode)
-        {
-            return CreateTrackingSpan(new Span(start, length), trackingMode);
-        }
-
+        public char this[int position] { get { throw new NotSupportedException(); } }
+        public string GetText(int startIndex, int length) { throw new NotSupportedException(); }
+        public ITrackingSpan CreateTrackingSpan(int start, int length, SpanTrackingMode trackingMode) { throw new NotSupportedException(); }
         public ITextVersion Version { get { throw new NotSupportedException(); } }
         public int LineCount { get { throw new NotSupportedException(); } }
         public IEnumerable<ITextSnapshotLine> Lines { get { throw new NotSupportedException(); } }
@@ -215,7 +194,7 @@ namespace VisualStudioHost
         }
 
         public Span GetSpan(ITextVersion version) { throw new NotSupportedException(); }
-        public string GetText(ITextSnapshot snapshot) { return GetSpan(snapshot).GetText(); }
+        public string GetText(ITextSnapshot snapshot) { throw new NotSupportedException(); }
         public SnapshotPoint GetStartPoint(ITextSnapshot snapshot) { throw new NotSupportedException(); }
         public SnapshotPoint GetEndPoint(ITextSnapshot snapshot) { throw new NotSupportedException(); }
         public TrackingFidelityMode TrackingFidelity { get { throw new NotSupportedException(); } }
