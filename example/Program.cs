@@ -51,11 +51,11 @@ public static class Program
         Dispatcher.PushFrame(frame);
 
         var snapshot = buffer.CurrentSnapshot;
+        string text = snapshot.GetText();
         var everything = new NormalizedSnapshotSpanCollection(new SnapshotSpan(snapshot, 0, snapshot.Length));
         foreach (var smartTag in smartTagger.GetTags(everything))
         {
             int start = smartTag.Span.Start.Position;
-            string text = snapshot.GetText();
             int line = text.Take(start).Count(character => character == '\n') + 1;
             int column = start - text.LastIndexOf('\n', Math.Max(0, start - 1));
             var actions = smartTag.Tag.ActionSets.SelectMany(actionSet => actionSet.Actions).Select(action => action.DisplayText);
