@@ -15,6 +15,11 @@ namespace MelnoTec.SpellSharp.Tests
         [InlineData("class Cls { void M() { Run((prmone, prmtwo) => Foo(\"helo wrld\")); int locl; } }", "Cls M prmone prmtwo helo wrld locl")]
         [InlineData("class Frst { int fld; } static class Extns { public static void Mthd(this Foo prma) { int locl; } int othr; }", "Frst fld Extns Mthd locl othr")]
         [InlineData("class Frst { void M(__arglist) { } int fld; }", "Frst M fld")]
+        [InlineData("class Cls { void M() { int x = (a + Foo(\"helo\")); int locl; } }", "Cls M x helo locl")]
+        [InlineData("class Cls { void M() { try { } catch (IOException) { int locl; } int othr; } }", "Cls M locl othr")]
+        [InlineData("class Cls { void M() { var q = from itm in lst orderby itm.A, itm.B select itm; int locl; } }", "Cls M q itm locl")]
+        [InlineData("class Cls { int _countr2; int othr; }", "Cls countr othr")]
+        [InlineData("class Cls { void M() { long x = int.MaxValue; int locl; } }", "Cls M x locl")]
         public void KeepsTheWordsOfSupportedMembers(string text, string expectedWords)
         {
             Assert.Equal(expectedWords, ProcessorTests.Words(ProcessorType.CSharp, text));

@@ -42,6 +42,7 @@ namespace MelnoTec.SpellSharp.Tests
         public void DropsTheCharactersThatSplitDotNetNames()
         {
             Assert.Equal("count my value item name a b", Words(ProcessorType.DotNetNaming, "_count my_value item2name a12b"));
+            Assert.Equal("MAX VALUE HTTP", Words(ProcessorType.DotNetNaming, "MAX_VALUE HTTP2"));
             Assert.Equal("Cls count", Words(ProcessorType.CSharp, "class Cls { private int _count; }"));
         }
 

@@ -226,8 +226,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                 /// <summary>
                 /// One or more ordering keys separated by commas, each optionally followed by
-                /// ascending or descending. The loop re-enters only on a comma. Note that the comma
-                /// itself is not consumed here before the next key is parsed.
+                /// ascending or descending. The loop re-enters only on a comma, which is consumed
+                /// before the next key is parsed.
                 /// </summary>
                 private static void Parse_OrderBy(CSharpParsingState current)
                 {
@@ -244,7 +244,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                                 break;
                         }
                     }
-                    while (current.LexicalElement == LexicalElements.Symbol_Comma);
+                    while (current.LexicalElement == LexicalElements.Symbol_Comma && current.MoveToNext());
                 }
 
                 /// <summary>
@@ -602,8 +602,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
 
                 /// <summary>
-                /// The exception variable in "catch (T name)" is optional. A bare "catch" just
-                /// steps over the keyword, and the block follows as the next statement.
+                /// The exception variable in "catch (T name)" is optional, as in "catch (T)". A bare
+                /// "catch" just steps over the keyword, and the block follows as the next statement.
                 /// </summary>
                 private static void Parse_Catch(CSharpParsingState current)
                 {
@@ -611,7 +611,12 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     if (current.LexicalElement == LexicalElements.Symbol_ParenthesisOpen)
                     {
                         current.MoveToNextExplicit();
-                        Parse_SingleVariableDeclaration(current);
+                        ReferencedType.Skip(current);
+                        if (current.LexicalElement != LexicalElements.Symbol_ParenthesisClose)
+                        {
+                            Declarations.ExpectedUnknown(current);
+                            current.SelectTokenUsingProcessorAndMoveToNext(ProcessorType.DotNetNaming);
+                        }
 
                         current.IsLexicalElementExpected(LexicalElements.Symbol_ParenthesisClose);
                         current.MoveToNextExplicit();
@@ -1642,17 +1647,19 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                         }
 
                         current.MoveToNextExplicit();
-                        // Non-throwing probe. A type followed directly by ')' is read as a cast,
-                        // and the operand after it is parsed. Otherwise the probe's scope has been
-                        // rolled back and the contents are parsed as an expression.
-                        if (ReferencedType.Skip(current, throwError: false))
+                        // Non-throwing probe in a scope of its own. A type followed directly by ')'
+                        // is read as a cast, and the operand after it is parsed. Otherwise the
+                        // probe is rolled back and the contents are parsed as an expression.
+                        current.StartScope(ScopeTypes.ReferencedType);
+                        if (ReferencedType.Skip(current, throwError: false) && current.PeekLexicalElement(0) == LexicalElements.Symbol_ParenthesisClose)
                         {
-                            current.IsLexicalElementExpected(LexicalElements.Symbol_ParenthesisClose);
+                            current.CommitScope();
                             current.CommitScopeAndMoveToNext();
                             Parse(current);
                             return;
                         }
 
+                        current.RollbackScope();
                         Parse(current);
                         current.IsLexicalElementExpected(LexicalElements.Symbol_ParenthesisClose);
                         current.CommitScopeAndMoveToNext();
@@ -1664,8 +1671,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
 
                 /// <summary>
-                /// "int.Parse(...)" style call on a built-in type. The member name is stepped over
-                /// without being spell-checked.
+                /// "int.Parse(...)" style call, or "int.MaxValue" style member, on a built-in type.
+                /// The member name is stepped over without being spell-checked.
                 /// </summary>
                 private static void Parse_StaticMethod(CSharpParsingState current)
                 {
@@ -1674,7 +1681,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     current.MoveToNextExplicit();
                     Declarations.ExpectedUnknown(current);
                     current.MoveToNextExplicit();
-                    ParseMethodCallArguments(current);
+                    if (current.LexicalElement == LexicalElements.Symbol_ParenthesisOpen)
+                        ParseMethodCallArguments(current);
                 }
 
                 /// <summary>
@@ -2304,17 +2312,20 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             }
 
             /// <summary>
-            /// Skips an excluded branch. It stops on #elif or #else at nesting depth zero, leaving
-            /// that directive current for the caller's loop. It also stops once an #endif drives
-            /// the counter below zero, or at end of stream. Nested #if lines raise the counter and
-            /// #endif lines lower it before the depth test.
+            /// Skips an excluded branch, starting with the current token: the first one after the
+            /// directive line that the caller has consumed. It stops on #elif or #else at nesting
+            /// depth zero, leaving that directive current for the caller's loop. It also stops once
+            /// an #endif drives the counter below zero, or at end of stream. Nested #if lines raise
+            /// the counter and #endif lines lower it, so a nested #endif does not stop the skip.
             /// </summary>
             private void SkipConditionalBranch()
             {
                 int depthOfNestedIfElse = 0;
+                if (HasNode == false)
+                    return;
                 // base.MoveToNext is used so that directives inside the skipped text are seen here
                 // rather than processed.
-                while (0 <= depthOfNestedIfElse && base.MoveToNext())
+                do
                 {
                     switch (LexicalElement)
                     {
@@ -2323,7 +2334,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             goto case LexicalElements.PreprocessorElse;
                         case LexicalElements.PreprocessorEndIf:
                             depthOfNestedIfElse--;
-                            goto case LexicalElements.PreprocessorElse;
+                            break;
                         case LexicalElements.PreprocessorElseIf:
                         case LexicalElements.PreprocessorElse:
                             if (depthOfNestedIfElse == 0)
@@ -2331,6 +2342,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             break;
                     }
                 }
+                while (0 <= depthOfNestedIfElse && base.MoveToNext());
             }
 
             /// <summary>
@@ -2364,11 +2376,11 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
             private void Process_ElseIf()
             {
-                // Short-circuits. When an earlier branch was included, the condition is neither
-                // evaluated nor consumed, and SkipConditionalBranch's first move steps off the
-                // #elif. Without an open #if, the property throws InvalidOperationException.
-                if (CurrentConditionHadPreviousInclusion == false
-                    && ShouldIncludeSection())
+                // The condition is always evaluated, which consumes the #elif line, so the skip
+                // starts on the next line. With a true condition and no open #if, the property
+                // throws InvalidOperationException.
+                if (ShouldIncludeSection()
+                    && CurrentConditionHadPreviousInclusion == false)
                 {
                     CurrentConditionHadPreviousInclusion = true;
                     return;
@@ -2386,6 +2398,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     base.MoveToNext();
                     return;
                 }
+                SkipToNextLine();
                 SkipConditionalBranch();
             }
 
@@ -2521,24 +2534,24 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             }
 
             /// <summary>
-            /// Binary operators are reduced in this fixed order, each left to right: &amp;&amp;
-            /// first, then ||, then ==, then !=. Worked example: [true, ||, false, &amp;&amp;,
-            /// false] → &amp;&amp; gives [true, ||, false] → || gives [true]. Exactly one token
-            /// must remain.
+            /// Binary operators are reduced in C#'s order of precedence, each left to right: ==
+            /// first, then !=, then &amp;&amp;, then ||. Worked example: [true, ||, false,
+            /// &amp;&amp;, false] → &amp;&amp; gives [true, ||, false] → || gives [true]. Exactly
+            /// one token must remain.
             /// </summary>
             private bool EvaluateWithOperatorSubstitution(List<Token> expressionList, int offset, ref int end)
             {
-                SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_Ampersand_Ampersand,
-                    (a, b) => a && b);
-
-                SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_Pipe_Pipe,
-                    (a, b) => a || b);
-
                 SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_EqualsTo_EqualsTo,
                     (a, b) => a == b);
 
                 SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_ExclamationMark_EqualsTo,
                     (a, b) => a != b);
+
+                SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_Ampersand_Ampersand,
+                    (a, b) => a && b);
+
+                SubstituteOperator(expressionList, offset, ref end, LexicalElements.Symbol_Pipe_Pipe,
+                    (a, b) => a || b);
 
                 if (end - offset != 1)
                     throw new ParseException();
@@ -3203,13 +3216,11 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     const int position1HexBitShiftValue = 4;
                     for (; digitCount < maxDigits; digitCount++)
                     {
-                        unicodeValue <<= position1HexBitShiftValue;
-
                         var nextChar = state.PeekInputChar(digitCount + 2);
                         int hexValue;
                         if (nextChar == null || TryGetHexValueFromChararcter(nextChar.Value, out hexValue) == false)
                             break;
-                        unicodeValue += hexValue;
+                        unicodeValue = (unicodeValue << position1HexBitShiftValue) + hexValue;
                     }
 
                     if (digitCount < minDigits)
@@ -3228,8 +3239,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 }
 
                 /// <summary>
-                /// Only '0'-'9' and uppercase 'A'-'F' are read as hex digits here. A lowercase
-                /// letter ends the digit run.
+                /// '0'-'9', 'A'-'F' and 'a'-'f' are read as hex digits.
                 /// </summary>
                 private static bool TryGetHexValueFromChararcter(char character, out int value)
                 {
@@ -3267,21 +3277,27 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             return true;
 
                         case 'A':
+                        case 'a':
                             value = 10;
                             return true;
                         case 'B':
+                        case 'b':
                             value = 11;
                             return true;
                         case 'C':
+                        case 'c':
                             value = 12;
                             return true;
                         case 'D':
+                        case 'd':
                             value = 13;
                             return true;
                         case 'E':
+                        case 'e':
                             value = 14;
                             return true;
                         case 'F':
+                        case 'f':
                             value = 15;
                             return true;
                     }
@@ -3405,9 +3421,9 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             {
                 public static bool ShouldScanAsNumber(ScanningState state)
                 {
-                    // A digit after a leading letter continues an identifier such as "x1" instead
-                    // of starting a number.
-                    if (state.LengthAddedChars > 0 && char.IsLetter(state.FirstCharAdded) == true)
+                    // A digit after a leading letter or '_' continues an identifier such as "x1" or
+                    // "_x1" instead of starting a number.
+                    if (state.LengthAddedChars > 0 && state.FirstCharAdded.IsUnderScoreOrLetter() == true)
                         return false;
                     var currentChar = state.CurrentInputChar;
                     return char.IsDigit(currentChar) || currentChar == '.';

@@ -74,9 +74,9 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                         {
                             var nextChar = state.NextInputChar;
                             // In an upper-case run, an upper letter stays with the run unless a
-                            // lower letter follows, so "XMLReader" gives "XML" and "Reader"; at
-                            // end of input the letter stays.
-                            if ((nextChar == null) || char.IsUpper(nextChar.Value))
+                            // lower letter follows, so "XMLReader" gives "XML" and "Reader" and
+                            // "MAX_VALUE" gives "MAX" and "VALUE"; at end of input the letter stays.
+                            if ((nextChar == null) || !char.IsLower(nextChar.Value))
                             {
                                 return ScanningActions.AppendCurrentChar;
                             }
