@@ -240,9 +240,9 @@ namespace MelnoTec.SpellSharp.Vsx
                     return;
                 }
 
-                // OpenWrite does not truncate, but words are only ever added here, so the new
-                // sorted list is never shorter than the old content.
-                using (FileStream fileStream = File.OpenWrite(customWordSetFileName))
+                // Create truncates: the set merges words the file held twice, ignoring case, so
+                // the new sorted list can be shorter than the old content.
+                using (FileStream fileStream = File.Create(customWordSetFileName))
                 using (StreamWriter fileWriter = new StreamWriter(fileStream))
                 {
                     // Words are written in sorted order, so the file stays in a stable order after

@@ -18,6 +18,7 @@ namespace MelnoTec.SpellSharp.Vsx
     /// one action per suggestion, and one that adds the word to the custom words dictionary.
     /// </summary>
     public class SpellingSmartTagger : ITagger<SmartTag>
+        , IDisposable
     {
         private ITagger<SpellingTag> spellingTagger;
 
@@ -37,6 +38,16 @@ namespace MelnoTec.SpellSharp.Vsx
 
             // The smart tags change wherever the spelling tags do.
             this.spellingTagger.TagsChanged += SpellingTagsChanged;
+        }
+
+
+        /// <summary>
+        /// Releases the view's reference to the buffer's spelling tagger.
+        /// </summary>
+        public void Dispose()
+        {
+            this.spellingTagger.TagsChanged -= SpellingTagsChanged;
+            ((IDisposable)this.spellingTagger).Dispose();
         }
 
 
@@ -91,12 +102,9 @@ namespace MelnoTec.SpellSharp.Vsx
                 }
 
 
-                // One smart tagger per buffer, over the spelling tagger that SpellingTagger.Provider
-                // keeps for the buffer.
-                return (ITagger<T>)(Object)buffer.Properties.GetOrCreateSingletonProperty<SpellingSmartTagger>(()=>
-                    {
-                        return new SpellingSmartTagger(new SpellingTagger.Provider { ServiceProvider = ServiceProvider }.CreateTagger<SpellingTag>(buffer));
-                    });
+                // One smart tagger per view, each over a reference to the one spelling tagger that
+                // SpellingTagger.Provider keeps for the buffer.
+                return (ITagger<T>)(Object)new SpellingSmartTagger(new SpellingTagger.Provider { ServiceProvider = ServiceProvider }.CreateTagger<SpellingTag>(buffer));
             }
         }
     }

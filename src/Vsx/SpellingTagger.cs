@@ -38,6 +38,11 @@ namespace MelnoTec.SpellSharp.Vsx
         /// 1 while a check is queued or running, 0 otherwise; keeps checks from overlapping.
         /// </summary>
         private Int32                       isExecutingSpellingChecker;
+        /// <summary>
+        /// How many views the provider has handed this tagger to. Each view disposes it once, and
+        /// only the last Dispose tears it down.
+        /// </summary>
+        private Int32                       referenceCount;
 
 
         public ITextBuffer Buffer { get; private set; }
@@ -143,8 +148,8 @@ namespace MelnoTec.SpellSharp.Vsx
 
         public void Dispose()
         {
-            // Buffer is null only after Dispose, so repeated calls do nothing.
-            if (Buffer != null)
+            // Buffer is null only after the last Dispose, so later calls do nothing.
+            if (Buffer != null && Interlocked.Decrement(ref referenceCount) <= 0)
             {
                 timer.Tick -= QueueExecutionOfSpellingChecker;
                 timer.Stop();
@@ -153,6 +158,8 @@ namespace MelnoTec.SpellSharp.Vsx
                 Buffer.Changed                  -= Delayed_QueueExecutionOfSpellingChecker;
                 Buffer.ContentTypeChanged       -= Delayed_QueueExecutionOfSpellingChecker;
                 CustomWordsDictionary.Changed   -= Delayed_QueueExecutionOfSpellingChecker;
+                // A view opened later over the buffer gets a new tagger from the provider.
+                Buffer.Properties.RemoveProperty(typeof(SpellingTagger));
 
 
                 // Clean up the references and mark the tagger as disposed.
@@ -233,7 +240,7 @@ namespace MelnoTec.SpellSharp.Vsx
 
 
             // Only the caller that moves the counter from 0 to 1 queues a check; any other undoes
-            // its increment and that request is dropped.
+            // its increment and restarts the delay, so the request runs after the current check.
             if (Interlocked.Increment(ref isExecutingSpellingChecker) == 1)
             {
                 // Schedule the immediate execution of the spell checker in a ThreadPool thread
@@ -243,6 +250,7 @@ namespace MelnoTec.SpellSharp.Vsx
             else
             {
                 Interlocked.Decrement(ref isExecutingSpellingChecker);
+                Delayed_QueueExecutionOfSpellingChecker();
             }
         }
 
@@ -252,28 +260,36 @@ namespace MelnoTec.SpellSharp.Vsx
             List<SpellingTag> newTags = new List<SpellingTag>();
 
 
-            // The whole snapshot text is read on every check; token offsets count from its start.
+            // The whole snapshot text is read on every check; token offsets count from its start,
+            // so the spans are made in that snapshot even if the buffer has changed since. The
+            // service provider is read once too, as Dispose clears it while a check may still run.
+            ITextSnapshot snapshot = Buffer.CurrentSnapshot;
+            IServiceProvider serviceProvider = ServiceProvider;
             IEnumerable<DocumentToken> wordTokens = ProcessorFactory.Create(DetermineProcessorType())
-                                                                    .EnumerateWordTokensToSpellCheck(new DocumentReader(new StringReader(Buffer.CurrentSnapshot.GetText())));
+                                                                    .EnumerateWordTokensToSpellCheck(new DocumentReader(new StringReader(snapshot.GetText())));
 
 
             foreach (DocumentToken wordToken in EnumerateMisspelledWordTokens(wordTokens))
             {
-                SnapshotSpan span = new SnapshotSpan(Buffer.CurrentSnapshot, wordToken.Start, wordToken.Length);
+                SnapshotSpan span = new SnapshotSpan(snapshot, wordToken.Start, wordToken.Length);
 
                 // EdgeExclusive keeps text typed at either edge of the word out of the tag.
-                newTags.Add(new SpellingTag(ServiceProvider
+                newTags.Add(new SpellingTag(serviceProvider
                                            ,span.Snapshot.CreateTrackingSpan(span, SpanTrackingMode.EdgeExclusive)
                                            ,wordToken.Text));
             }
 
             // Invoke blocks this worker until the UI thread has published the tags, and the
-            // counter drops to 0 only then, so no new check starts before publication.
+            // counter drops to 0 only then, so no new check starts before publication. A tagger
+            // disposed in the meantime publishes nothing.
             dispatcher.Invoke(new Action(() =>
                 {
-                    volatileSpellingTags = newTags;
-                    // Whole-buffer span, since any earlier tag may have disappeared.
-                    RaiseTagsChangedEvent(new SnapshotSpan(Buffer.CurrentSnapshot, 0, Buffer.CurrentSnapshot.Length));
+                    if (Buffer != null)
+                    {
+                        volatileSpellingTags = newTags;
+                        // Whole-buffer span, since any earlier tag may have disappeared.
+                        RaiseTagsChangedEvent(new SnapshotSpan(Buffer.CurrentSnapshot, 0, Buffer.CurrentSnapshot.Length));
+                    }
 
 
                     Interlocked.Decrement(ref isExecutingSpellingChecker);
@@ -354,11 +370,14 @@ namespace MelnoTec.SpellSharp.Vsx
 
 
                 // One tagger per buffer, shared by every view over it, so each buffer is checked
-                // once.
-                return (ITagger<T>)(Object)buffer.Properties.GetOrCreateSingletonProperty<SpellingTagger>(()=>
+                // once. Each view holds one reference, which its Dispose releases.
+                SpellingTagger tagger = buffer.Properties.GetOrCreateSingletonProperty<SpellingTagger>(()=>
                     {
                         return new SpellingTagger(buffer, ServiceProvider);
                     });
+                Interlocked.Increment(ref tagger.referenceCount);
+
+                return (ITagger<T>)(Object)tagger;
             }
         }
     }

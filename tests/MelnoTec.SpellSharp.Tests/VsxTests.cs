@@ -78,7 +78,15 @@ namespace MelnoTec.SpellSharp.Tests
             Assert.Same(tagger, provider.CreateTagger<SpellingTag>(buffer));
             Assert.NotSame(tagger, otherTagger);
             Assert.Throws<InvalidOperationException>(() => new SpellingTagger.Provider().CreateTagger<SpellingTag>(buffer));
+            // Each of the two views over the buffer disposes the tagger it was handed; the other
+            // view's tagger keeps working, and a view opened after both gets a new one.
             ((IDisposable)tagger).Dispose();
+            Assert.Same(buffer, ((SpellingTagger)tagger).Buffer);
+            ((IDisposable)tagger).Dispose();
+            Assert.Null(((SpellingTagger)tagger).Buffer);
+            var laterTagger = provider.CreateTagger<SpellingTag>(buffer);
+            Assert.NotSame(tagger, laterTagger);
+            ((IDisposable)laterTagger).Dispose();
             ((IDisposable)otherTagger).Dispose();
         }
 
@@ -175,6 +183,17 @@ namespace MelnoTec.SpellSharp.Tests
         }
 
         [Fact]
+        public void AddWordRewritesAFileThatHeldAWordTwiceWithNothingLeftOver()
+        {
+            var file = Path.Combine(solutionFolder, "CustomWords.txt");
+            File.WriteAllLines(file, new[] { "Zyxw", "zyxw", "ZYXW" });
+
+            CustomWordsDictionary.AddWord(serviceProvider, "abcx");
+
+            Assert.Equal(new[] { "abcx", "Zyxw" }, File.ReadAllLines(file));
+        }
+
+        [Fact]
         public void InitializeLoadsTheWordsOfTheSolutionsCustomWordsFile()
         {
             var file = Path.Combine(solutionFolder, "CustomWords.txt");
@@ -236,16 +255,19 @@ namespace MelnoTec.SpellSharp.Tests
         }
 
         [Fact]
-        public void SmartTaggerProviderKeepsOneSmartTaggerPerBuffer()
+        public void SmartTaggersOfTheViewsOverABufferShareItsSpellingTaggerUntilTheLastIsDisposed()
         {
             var provider = new SpellingSmartTagger.Provider { ServiceProvider = serviceProvider };
             var buffer = new TextBuffer(new ContentType("CSharp"), "class Helo { }");
 
             var smartTagger = provider.CreateTagger<SmartTag>(buffer);
+            var otherViewsSmartTagger = provider.CreateTagger<SmartTag>(buffer);
+            var spellingTagger = buffer.Properties.GetProperty<SpellingTagger>(typeof(SpellingTagger));
 
-            Assert.Same(smartTagger, provider.CreateTagger<SmartTag>(buffer));
-            Assert.NotSame(smartTagger, provider.CreateTagger<SmartTag>(new TextBuffer(new ContentType("CSharp"), "")));
-            buffer.Properties.GetProperty<SpellingTagger>(typeof(SpellingTagger)).Dispose();
+            ((IDisposable)smartTagger).Dispose();
+            Assert.Same(buffer, spellingTagger.Buffer);
+            ((IDisposable)otherViewsSmartTagger).Dispose();
+            Assert.Null(spellingTagger.Buffer);
         }
     }
 }
