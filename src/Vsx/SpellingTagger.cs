@@ -322,17 +322,17 @@ namespace MelnoTec.SpellSharp.Vsx
         /// </summary>
         public ProcessorType DetermineProcessorType()
         {
-            String c = Buffer.ContentType.TypeName;
+            String contentTypeName = Buffer.ContentType.TypeName;
 
-            if (c == "plaintext")
+            if (contentTypeName == "plaintext")
             {
                 return ProcessorType.Text;
             }
-            else if (c == "SQL")
+            else if (contentTypeName == "SQL")
             {
                 return ProcessorType.TSql;
             }
-            else if (c == "CSharp")
+            else if (contentTypeName == "CSharp")
             {
                 return ProcessorType.CSharp;
             }

@@ -1039,7 +1039,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// LexicalElements.Class..Struct. For example, both Class values are 0x08000000 |
                 /// 96.
                 /// </summary>
-                public static void ParseComplextType(CSharpParsingState current)
+                public static void ParseComplexType(CSharpParsingState current)
                 {
                     if (current == null)
                         throw new ArgumentNullException("current");
@@ -1055,7 +1055,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                         ParseTypeName(current, false, out typeName);
 
                         while (current.HasReachedElementOrEndOfStream(LexicalElements.Symbol_CurlyBracketClose) != true)
-                            ParseComplextTypeMember(current, typeName);
+                            ParseComplexTypeMember(current, typeName);
                         current.CommitScopeAndMoveToNext();
                     }
                     catch
@@ -1070,7 +1070,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// or a type followed by the member name, which is spell-checked. The token after
                 /// the name picks field, property, method or initialised field.
                 /// </summary>
-                private static void ParseComplextTypeMember(CSharpParsingState current, string typeName)
+                private static void ParseComplexTypeMember(CSharpParsingState current, string typeName)
                 {
                     current.StartScope(CSharpProcessor.ScopeTypes.TypeMember);
                     try
@@ -1079,10 +1079,10 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                         // Any "event" among the modifiers switches to add/remove accessor parsing
                         // below, whatever follows the name.
-                        bool hasEveltModifier = false;
+                        bool hasEventModifier = false;
                         while (current.IsLexicalElementMemberOf(LexicalElements.Group_Modifiers))
                         {
-                            hasEveltModifier |= current.LexicalElement == LexicalElements.Event;
+                            hasEventModifier |= current.LexicalElement == LexicalElements.Event;
                             current.MoveToNextExplicit();
                         }
                         // Constructor detection by the type name followed by '('. The name is
@@ -1098,7 +1098,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             if (current.LexicalElement == LexicalElements.This)
                             {
                                 current.MoveToNextExplicit();
-                                ParseComplextTypeMember_Indexer(current);
+                                ParseComplexTypeMember_Indexer(current);
                                 current.CommitScopeAndMoveToNext();
                                 return;
                             }
@@ -1107,9 +1107,9 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             current.SelectTokenUsingProcessorAndMoveToNext(ProcessorType.DotNetNaming);
                         }
 
-                        if (hasEveltModifier)
+                        if (hasEventModifier)
                         {
-                            ParseComplextTypeMember_Event(current);
+                            ParseComplexTypeMember_Event(current);
                             current.CommitScopeAndMoveToNext();
                             return;
                         }
@@ -1121,11 +1121,11 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                                 return;
 
                             case LexicalElements.Symbol_CurlyBracketOpen:
-                                ParseComplextTypeMember_Property(current);
+                                ParseComplexTypeMember_Property(current);
                                 goto case LexicalElements.Symbol_SemiColon;
 
                             case LexicalElements.Symbol_ParenthesisOpen:
-                                ParseComplextTypeMember_Method(current);
+                                ParseComplexTypeMember_Method(current);
                                 current.CommitScope();
                                 return;
 
@@ -1151,7 +1151,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// Accessor list. Each accessor may carry attributes and modifiers, then "get" or
                 /// "set" with either ';' or a body. It returns on '}' without consuming it.
                 /// </summary>
-                private static void ParseComplextTypeMember_Property(CSharpParsingState current)
+                private static void ParseComplexTypeMember_Property(CSharpParsingState current)
                 {
                     current.IsLexicalElementExpected(LexicalElements.Symbol_CurlyBracketOpen);
                     current.MoveToNextExplicit();
@@ -1191,7 +1191,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// Field-like event ";" returns at once. Otherwise an optional '{' is entered, and
                 /// add/remove accessors are read until '}', which is left for the caller.
                 /// </summary>
-                private static void ParseComplextTypeMember_Event(CSharpParsingState current)
+                private static void ParseComplexTypeMember_Event(CSharpParsingState current)
                 {
                     switch (current.LexicalElement)
                     {
@@ -1235,7 +1235,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// Indexer accessors must have bodies here. The form "get;" is rejected through
                 /// Parse_Scoped's opening check.
                 /// </summary>
-                private static void ParseComplextTypeMember_Indexer(CSharpParsingState current)
+                private static void ParseComplexTypeMember_Indexer(CSharpParsingState current)
                 {
                     current.IsLexicalElementExpected(LexicalElements.Symbol_SquaredBracketOpen);
                     ParseIndexerParameters(current);
@@ -1269,7 +1269,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// <summary>
                 /// Consumes a ';'. A body is consumed by Parse_Scoped, including its '}'.
                 /// </summary>
-                private static void ParseComplextTypeMember_Method(CSharpParsingState current)
+                private static void ParseComplexTypeMember_Method(CSharpParsingState current)
                 {
                     ParseMethodParameters(current);
                     switch (current.LexicalElement)
@@ -1953,7 +1953,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
 
                         case LexicalElements.Class:
                         case LexicalElements.Struct:
-                            Type.ParseComplextType(current);
+                            Type.ParseComplexType(current);
                             return;
 
                         // A modifier at this level is stepped over on its own. The following
@@ -2501,13 +2501,13 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             {
                 for (int i = offset; i < end; i++)
                 {
-                    Token lexicalElementValue = expressionList[i];
-                    if (lexicalElementValue.LexicalElement == LexicalElements.Symbol_ExclamationMark)
+                    Token token = expressionList[i];
+                    if (token.LexicalElement == LexicalElements.Symbol_ExclamationMark)
                     {
                         if (end <= i + 1)
                             throw new ParseException();
-                        var nextLexicalElement = expressionList[i + 1];
-                        switch (nextLexicalElement.LexicalElement)
+                        var nextToken = expressionList[i + 1];
+                        switch (nextToken.LexicalElement)
                         {
                             case LexicalElements.Null:
                                 break;
@@ -3218,7 +3218,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     {
                         var nextChar = state.PeekInputChar(digitCount + 2);
                         int hexValue;
-                        if (nextChar == null || TryGetHexValueFromChararcter(nextChar.Value, out hexValue) == false)
+                        if (nextChar == null || TryGetHexValueFromCharacter(nextChar.Value, out hexValue) == false)
                             break;
                         unicodeValue = (unicodeValue << position1HexBitShiftValue) + hexValue;
                     }
@@ -3241,7 +3241,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                 /// <summary>
                 /// '0'-'9', 'A'-'F' and 'a'-'f' are read as hex digits.
                 /// </summary>
-                private static bool TryGetHexValueFromChararcter(char character, out int value)
+                private static bool TryGetHexValueFromCharacter(char character, out int value)
                 {
                     switch (character)
                     {
@@ -3981,7 +3981,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             True,
 
             /// <summary>
-            /// The value must match ScopeTypes.Class. ParseComplextType casts one enum to the
+            /// The value must match ScopeTypes.Class. ParseComplexType casts one enum to the
             /// other, and Struct likewise.
             /// </summary>
             [LexicalLiteral("class")]

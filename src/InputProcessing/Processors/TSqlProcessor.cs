@@ -500,7 +500,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
             /// Whitespace and comments are told by their text, and so is a keyword, in any case.
             /// Names, strings, numbers and other symbols are Unknown.
             /// </summary>
-            protected override LexicalElements DetermineLexicalElement(string text, bool isTag)
+            protected override LexicalElements DetermineLexicalElement(string text, bool isDelimited)
             {
                 if (string.IsNullOrWhiteSpace(text))
                 {
