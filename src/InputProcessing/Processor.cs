@@ -484,9 +484,7 @@ namespace MelnoTec.SpellSharp.InputProcessing
                 }
 
                 int index = this.scopeStack.Count - (depthFromTop + 1);
-                Scope scope = this.scopeStack[index];
-
-                return scope;
+                return this.scopeStack[index];
             }
 
             /// <summary>
@@ -687,9 +685,7 @@ namespace MelnoTec.SpellSharp.InputProcessing
                     break;
                 }
 
-                IEqualityComparer<string> comparer;
-
-                comparer = DetermineStringComparer(comparisonType);
+                IEqualityComparer<string> comparer = DetermineStringComparer(comparisonType);
 
                 if (comparer != null)
                 {

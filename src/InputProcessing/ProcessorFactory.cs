@@ -42,9 +42,8 @@ namespace MelnoTec.SpellSharp.InputProcessing
             // A processor type with no entry here throws KeyNotFoundException, so each new
             // ProcessorType value needs a line in this table.
             Func<IProcessor> factoryMethod = processorTypeToFactoryMethodTable[processorType];
-            IProcessor createdProcessor = factoryMethod();
-            
-            return createdProcessor;
+
+            return factoryMethod();
         }
     }
 }

@@ -1887,8 +1887,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                             if (Declarations.IsUnknown(current))
                             {
                                 // Named-argument test. The ':' must immediately follow the name.
-                                var lex = current.PeekLexicalElement(1);
-                                if (lex == LexicalElements.Symbol_Colon)
+                                if (current.PeekLexicalElement(1) == LexicalElements.Symbol_Colon)
                                 {
                                     current.MoveToNextExplicit();
                                     current.MoveToNextExplicit();
@@ -2182,7 +2181,7 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     if (current == null)
                         throw new ArgumentNullException("current");
 
-                    if (current.LexicalElement == 0)
+                    if (current.LexicalElement == LexicalElements.Unknown)
                         return true;
 
                     // Group_QueryStatements includes the contextual-keyword bit, so every query
@@ -3774,8 +3773,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
         public enum LexicalElements : uint
         {
             /// <summary>
-            /// Must stay 0: IsUnknown compares against 0, and the scanner's fallback kind for
-            /// identifiers is this member.
+            /// The scanner's fallback kind for identifiers; IsUnknown reads it as a name, and it
+            /// carries no group bit.
             /// </summary>
             Unknown,
             WhiteSpace,

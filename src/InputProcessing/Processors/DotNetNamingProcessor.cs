@@ -35,9 +35,8 @@ namespace MelnoTec.SpellSharp.InputProcessing.Processors
                     {
                         case LexicalElements.Word:
                         {
-                            // Only word tokens are selected; the cast holds only if the tokens
-                            // here are DocumentToken instances.
-                            current.Select((DocumentToken)current.Token);
+                            // Only word tokens are selected.
+                            current.Select(current.Token);
                             break;
                         }
                     }
